@@ -963,8 +963,6 @@ public class HeroController : MonoBehaviour {
         }
         else if (AnimInfo.tagHash == JumpStateTagHash) //Jump State
         {
-            jump_time += Time.deltaTime;
-
             pos.x = jump_x0 + side * v_jump * Mathf.Cos(theta) * (jump_time + DeltaTime);
             pos.y = jump_y0 + v_jump * Mathf.Sin(theta) * (jump_time + DeltaTime) - (g / 2) * Mathf.Pow(jump_time + DeltaTime, 2);
         }
@@ -1003,7 +1001,7 @@ public class HeroController : MonoBehaviour {
         }
         else if (AnimInfo.tagHash == JumpStateTagHash) //Jump State
         {
-            vx = v_jump;
+            vx = v_jump * Mathf.Cos(theta);
         }
         else
         {
