@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -186,7 +185,7 @@ public class HeroControllerTests
     public void CoconutsCostLivesWithGraceAndTheThirdEndsTheRun()
     {
         NewScene();
-        GameObject coconut = scene.Touch("Coconut");
+        scene.Touch("Coconut");
         Assert.Equal((1, 0.5f), (LifesManager.life, scene.Alpha));
         Assert.Null(GameObject.Find("Coconut"));
         scene.Touch("Coconut");
