@@ -20,8 +20,7 @@ namespace UnityEngine
         readonly Dictionary<string, string> tags = new Dictionary<string, string>();
         readonly List<string[]> transitions = new List<string[]>();
         readonly HashSet<int> triggers = new HashSet<int>();
-        readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+        readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
         float stateTime;
 
         /// <summary>The current state's name (not in Unity: for the example and the tests).</summary>
@@ -61,8 +60,8 @@ namespace UnityEngine
 
         public void SetTrigger(int id) => triggers.Add(id);
         public void ResetTrigger(int id) => triggers.Remove(id);
-        public void SetBool(string name, bool value) => bools[name] = value;
-        public void SetFloat(string name, float value) => floats[name] = value;
+        public void SetBool(string name, bool value) => parameters[name] = value ? 1 : 0;
+        public void SetFloat(string name, float value) => parameters[name] = value;
 
         internal void Advance(float deltaTime)
         {
@@ -72,7 +71,7 @@ namespace UnityEngine
                 bool holds = t[2] switch
                 {
                     "trigger" => triggers.Remove(StringToHash(t[3])),
-                    "bool" => bools.GetValueOrDefault(t[3]),
+                    "bool" => parameters.GetValueOrDefault(t[3]) != 0,
                     "after" => stateTime >= float.Parse(t[3], CultureInfo.InvariantCulture),
                     _ => throw new InvalidDataException("Unknown condition: " + string.Join(" ", t)),
                 };
