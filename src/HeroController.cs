@@ -268,6 +268,8 @@ public class HeroController : MonoBehaviour {
         }
         else if (AnimInfo.shortNameHash == HitHash)
         {
+            jump_time += Time.deltaTime;
+
             transform.localPosition = new Vector2(transform.localPosition.x, transform.localPosition.y - g * Mathf.Pow(jump_time, 2));
         }
         else //None State

@@ -195,12 +195,16 @@ public class HeroControllerTests
 
         scene.Touch("Coconut");
         scene.Run(2.1f);
+        Hold("UpRight", 0.5f);
         scene.Touch("Coconut");
         scene.Run(HeroScene.FrameTime);
         Assert.Equal(3, LifesManager.life);
         Assert.False(Initialize.Playing);
         Assert.Equal("Hit_0", scene.Anim.stateName);
         Assert.True(GameObject.Find("FlyingHat").GetComponent<ParticleSystem>().isPlaying);
+        // Hit in the air, the hero falls to the floor before the hit animation ends.
+        scene.Run(0.5f);
+        Assert.Equal(("Hit_0", Floor), (scene.Anim.stateName, scene.Position.y));
     }
 
     [Fact]
