@@ -179,7 +179,7 @@ public class HeroController : MonoBehaviour {
         jump_time = 0;
 
         // The same start position the demo uses in StartTutorial and Tutorial.
-        gameObject.transform.localPosition = new Vector2(0, -343);
+        gameObject.transform.localPosition = new Vector2(0, Initialize.floor_y);
         TutorialPosition = 0;
     }
 
@@ -315,7 +315,7 @@ public class HeroController : MonoBehaviour {
 
     public void StartTutorial()
     {
-        transform.localPosition = new Vector2(0, -343);
+        transform.localPosition = new Vector2(0, Initialize.floor_y);
         Invoke("Tutorial", 2f);
     }
 
@@ -324,7 +324,7 @@ public class HeroController : MonoBehaviour {
         
         if(TutorialPosition == 0)
         {
-            transform.localPosition = new Vector2(0, -343);
+            transform.localPosition = new Vector2(0, Initialize.floor_y);
             if (!FirstTutorial)
             {
                 // Random.Range with int arguments excludes the upper bound, so r is 1 to 4. Each
@@ -953,9 +953,9 @@ public class HeroController : MonoBehaviour {
 
         if (AnimInfo.shortNameHash == SlideLoopHash || AnimInfo.shortNameHash == SlideStartHash) //Slide State
         {
-            // The slide prediction assumes a slide lasting 0.6 s and returns the end point;
-            // DeltaTime does not enter.
-            pos.x = transform.localPosition.x + Slide_Speed * (0.6f - AnimTime) * side;
+            // The slide prediction assumes the slide runs its full Initialize.max_slide and returns
+            // the end point; DeltaTime does not enter.
+            pos.x = transform.localPosition.x + Slide_Speed * (Initialize.max_slide - AnimTime) * side;
             pos.y = transform.localPosition.y;
         }
         else if (AnimInfo.shortNameHash == WallSlideHash) //Wall_Slide State
