@@ -21,10 +21,10 @@ public class HeroController : MonoBehaviour {
     /// Current gravity. It is swapped for g_low or g_high during floats and dives, and is restored
     /// to g_normal on release, landing or a new jump.
     /// </summary>
-    float g = 14.700001f * Initialize.px_scale; //value of the gravity acceleration for jump and fall of the character
-    float g_normal = 14.700001f * Initialize.px_scale; //Normal gravity acceleration
+    float g = 9.8f * 1.5f * Initialize.px_scale; //value of the gravity acceleration for jump and fall of the character
+    float g_normal = 9.8f * 1.5f * Initialize.px_scale; //Normal gravity acceleration
     float g_low = 1.96f * Initialize.px_scale; //Low gravity acceleration
-    float g_high = 29.400002f * Initialize.px_scale; //High gravity acceleration
+    float g_high = 9.8f * 3f * Initialize.px_scale; //High gravity acceleration
     float floatFactor = 0.2f; //Factor for the time reduction to achieve low gravity
     float fallFactor = 4f; //Factor to enhance the initial downwards velocity to set high gravity
     /// <summary>
